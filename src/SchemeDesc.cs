@@ -50,7 +50,7 @@ namespace ru.torreren.cgate
                             Type = TypeEnum.i8;
                             break;
                         default:
-                            throw new CGateException((uint)ErrorCode.BAD_FORMAT, 
+                            throw new CGateException((uint)ErrorCode.InvalidArgument, 
                                     String.Format("Wrong field type \"{0}\"", typeName));
                     }
                     break;
@@ -72,7 +72,7 @@ namespace ru.torreren.cgate
                             Type = TypeEnum.u8;
                             break;
                         default:
-                            throw new CGateException((uint)ErrorCode.BAD_FORMAT, 
+                            throw new CGateException((uint)ErrorCode.InvalidArgument, 
                                     String.Format("Wrong field type \"{0}\"", typeName));
                     }
                     break;
@@ -106,7 +106,7 @@ namespace ru.torreren.cgate
                     break;
 
                 default:
-                    throw new CGateException((uint)ErrorCode.BAD_FORMAT, 
+                    throw new CGateException((uint)ErrorCode.InvalidArgument, 
                             String.Format("Wrong field type \"{0}\"", typeName));
             }
 
@@ -216,7 +216,7 @@ namespace ru.torreren.cgate
             Field = new FieldDesc(fieldDesc);
 
             // A sort order of 0 is ascending; any other value is treated as descending.
-            SortOrder = desc.sort_order == 0 ? SortOrder.ASC : SortOrder.DESC;
+            SortOrder = desc.sort_order == 0 ? SortOrder.Asc : SortOrder.Desc;
         }
 
         public FieldDesc Field {

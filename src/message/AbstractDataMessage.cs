@@ -119,21 +119,26 @@ namespace ru.torreren.cgate.message
     {
         public TestDataMessage(MessageDesc desc)
         {
-            // The stream is built over a managed buffer pinned only inside the fixed block;
-            // afterwards the array can move, so the stream pointer is not kept valid by this code.
+            // The stream is built over a managed buffer that stays pinned for the message's life,
+            // so the stream pointer stays valid; the finalizer releases the pin.
             _messageBuffer = new byte[desc.Size];
+            _messagePin = GCHandle.Alloc(_messageBuffer, GCHandleType.Pinned);
             unsafe
             {
-                fixed (byte* buffer = _messageBuffer)
-                {
-                    _memoryStream = new UnmanagedMemoryStream(buffer, (long)desc.Size, (long)desc.Size, FileAccess.ReadWrite);
-                }
+                byte* buffer = (byte*)_messagePin.AddrOfPinnedObject();
+                _memoryStream = new UnmanagedMemoryStream(buffer, (long)desc.Size, (long)desc.Size, FileAccess.ReadWrite);
             }
 
             setMessageDesc(desc);    
         }
 
         private byte[] _messageBuffer;
+        private GCHandle _messagePin;
+
+        ~TestDataMessage()
+        {
+            if(_messagePin.IsAllocated) _messagePin.Free();
+        }
     }
 
     /// <summary>
@@ -269,7 +274,7 @@ namespace ru.torreren.cgate.message
         /// <value>User id assigned by producer</value>
         public UInt32 UserId
         {
-            get { return _data_msg.user_id; }
+            get { return (UInt32)_data_msg.user_id; }
             set
             {
                 _data_msg.user_id = value;

@@ -112,10 +112,10 @@ namespace ru.torreren.cgate.message
         }
 
         /// <summary>
-        /// Native dumps are decoded as code page 1251; on .NET Standard this needs the CodePages
-        /// provider registered before first use.
+        /// Native dumps are decoded as code page 1251, taken from CGate, which registers the
+        /// CodePages provider before its first use.
         /// </summary>
-        private static System.Text.Encoding enc1251 = System.Text.Encoding.GetEncoding(1251);
+        private static System.Text.Encoding enc1251 = CGate.Encoding1251;
 
         /// <summary>
         /// String representation of message
@@ -137,7 +137,7 @@ namespace ru.torreren.cgate.message
                 err = cg_msg_dump(_handle, _schemeHandle, answer_p, ref answer_size);
             }
 
-            if(err == (UInt32) ErrorCode.BUFF_2SMALL)
+            if(err == (UInt32) ErrorCode.BufferTooSmall)
             {
                 // Retries with the size reported by the first call, e.g. 3000 bytes when the dump
                 // did not fit in 1024.
@@ -162,7 +162,7 @@ namespace ru.torreren.cgate.message
 
             // Any other error, or a failed retry, ends here with a generic failure code rather
             // than the native one.
-            throw new CGateException((uint)ErrorCode.FAILURE, String.Format("Failed to compose str from message"));
+            throw new CGateException((uint)ErrorCode.Internal, String.Format("Failed to compose str from message"));
         }
 
 

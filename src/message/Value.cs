@@ -11,11 +11,10 @@ namespace ru.torreren.cgate.message
     public class Value
     {
         /// <summary>
-        /// On runtimes other than .NET Framework, GetEncoding(1251) throws unless
-        /// CodePagesEncodingProvider has been registered before this type is first touched, because
-        /// the static initializer runs then.
+        /// Code page 1251 from CGate, which registers CodePagesEncodingProvider before its first
+        /// use, so this works on runtimes other than .NET Framework too.
         /// </summary>
-        static private Encoding enc1251 = Encoding.GetEncoding(1251);
+        static private Encoding enc1251 = CGate.Encoding1251;
 
         protected Message _parent = null;
         protected FieldDesc    _fielddesc = null;
@@ -95,16 +94,16 @@ namespace ru.torreren.cgate.message
             IntPtr outBuffer = IntPtr.Zero;
             uint error = 0;
         
-            fixed (byte* buf = buffer)
-            {
-                outBuffer = (IntPtr)buf;
-            }
-
             // This is taken after setupPosition, so it points at the field's first byte inside the
             // message.
             data = (IntPtr)_parent.Data.PositionPointer;
 
-            error = cg_getstr(_fielddesc.Type, data, outBuffer, ref buffer_length);
+            // The native call stays inside the fixed block, while the buffer is pinned.
+            fixed (byte* buf = buffer)
+            {
+                outBuffer = (IntPtr)buf;
+                error = cg_getstr(_fielddesc.Type, data, outBuffer, ref buffer_length);
+            }
             
             if (error == (uint) ErrorCode.BufferTooSmall)
             {
@@ -116,9 +115,8 @@ namespace ru.torreren.cgate.message
                 fixed (byte* buf = bufferAllocated)
                 {
                     outBuffer = (IntPtr)buf;
+                    error = cg_getstr(_fielddesc.Type, data, outBuffer, ref buffer_length);
                 }
-
-                error = cg_getstr(_fielddesc.Type, data, outBuffer, ref buffer_length);
                 if (error == (uint) ErrorCode.Ok)
                 {
                     // The reported length counts the trailing zero byte, hence the -1. For

@@ -72,3 +72,25 @@ namespace ru.torreren.cgate.message
 		public long owner_id;
 	}
 }
+
+namespace ru.torreren.cgate.message
+{
+	/// <summary>
+	/// Native message type codes; the numbers are those of MessageType.
+	/// </summary>
+	enum cg_msg_type : uint
+	{
+		CG_MSG_OPEN = 0x0100,
+		CG_MSG_CLOSE = 0x0101,
+		CG_MSG_TIME = 0x0102,
+		CG_MSG_DATA = 0x0110,
+		CG_MSG_STREAM_DATA = 0x0120,
+		CG_MSG_TNBEGIN = 0x0200,
+		CG_MSG_TNCOMMIT = 0x0210,
+		CG_MSG_P2MQ_TIMEOUT = 0x1001,
+		CG_MSG_P2REPL_LIFENUM = 0x1110,
+		CG_MSG_P2REPL_CLEARDELETED = 0x1111,
+		CG_MSG_P2REPL_ONLINE = 0x1112,
+		CG_MSG_P2REPL_REPLSTATE = 0x1115
+	}
+}
