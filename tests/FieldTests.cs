@@ -7,19 +7,10 @@ public class FieldTests
 {
     static readonly DateTime Moment = new DateTime(2026, 12, 14, 10, 30, 5, 250);
 
-    static void WithMessage(Action<DataMessage> test)
-    {
-        using (Publisher pub = TestScheme.OpenPublisher())
-        using (DataMessage msg = (DataMessage)pub.NewMessage(MessageKeyType.KeyName, "AllTypes"))
-        {
-            test(msg);
-        }
-    }
-
     [Fact]
     public void EveryFieldTypeWritesAndReadsBackByNameAndIndex()
     {
-        WithMessage(msg =>
+        TestScheme.WithMessage("AllTypes", msg =>
         {
             msg["v_i1"].set((sbyte)-5);
             msg["v_i2"].set(-300);
@@ -60,7 +51,7 @@ public class FieldTests
     [Fact]
     public void BaseAsStringFormatsThroughTheNativeLibrary()
     {
-        WithMessage(msg =>
+        TestScheme.WithMessage("AllTypes", msg =>
         {
             msg["v_i4"].set(-70000);
             msg["v_d"].set(-1.25m);
@@ -74,7 +65,7 @@ public class FieldTests
     [Fact]
     public void WrongConversionsAreRefused()
     {
-        WithMessage(msg =>
+        TestScheme.WithMessage("AllTypes", msg =>
         {
             Assert.Equal(ErrorCode.BadCast, Assert.Throws<CGateException>(() => msg["v_i4"].asDateTime()).ErrCode);
             Assert.Equal(ErrorCode.BadCast, Assert.Throws<CGateException>(() => msg["v_t"].set(1.5)).ErrCode);
@@ -94,7 +85,7 @@ public class FieldTests
     [Fact]
     public void TextIsCodePage1251AndNoLongerThanItsField()
     {
-        WithMessage(msg =>
+        TestScheme.WithMessage("AllTypes", msg =>
         {
             msg["v_c"].set("Привет");
             Assert.Equal("Привет", msg["v_c"].asString());
@@ -110,7 +101,7 @@ public class FieldTests
     [Fact]
     public void DecimalsTakeTheFieldScaleTruncatedAndItsPrecision()
     {
-        WithMessage(msg =>
+        TestScheme.WithMessage("AllTypes", msg =>
         {
             Value d = msg["v_d"];
             Assert.Equal(0m, d.asDecimal());
@@ -139,7 +130,7 @@ public class FieldTests
     [Fact]
     public void TimesReadAsDatesOrMillisecondsSince1970()
     {
-        WithMessage(msg =>
+        TestScheme.WithMessage("AllTypes", msg =>
         {
             Value t = msg["v_t"];
             Assert.Equal(DateTime.MinValue, t.asDateTime());

@@ -8,18 +8,13 @@ public class MessageTests
     [Fact]
     public void ToStringDumpsTheWholeMessage()
     {
-        using (Publisher pub = TestScheme.OpenPublisher())
-        using (DataMessage msg = (DataMessage)pub.NewMessage(MessageKeyType.KeyName, "Plain"))
-        {
-            Assert.Equal("Plain id=10 user_id=0 code=RTS qty=5 price=-12.500", msg.ToString());
-        }
+        TestScheme.WithMessage("Plain", msg => Assert.Equal("Plain id=10 user_id=0 code=RTS qty=5 price=-12.500", msg.ToString()));
     }
 
     [Fact]
     public void ToStringLongerThanItsFirstBufferIsWhole()
     {
-        using (Publisher pub = TestScheme.OpenPublisher())
-        using (DataMessage msg = (DataMessage)pub.NewMessage(MessageKeyType.KeyName, "Long"))
+        TestScheme.WithMessage("Long", msg =>
         {
             byte[] blob = new byte[600];
             blob[599] = 0xAB;
@@ -29,7 +24,7 @@ public class MessageTests
             Assert.EndsWith("00ab", dump);
             Assert.EndsWith("00ab", msg["blob"].asString());
             Assert.Equal(1200, msg["blob"].asString().Length);
-        }
+        });
     }
 
     [Fact]
