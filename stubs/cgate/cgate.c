@@ -241,7 +241,7 @@ static int format_value(sbuf_t* b, const char* type, const uint8_t* d)
         sb_add(b, "%.15g", v);
         break;
     }
-    case 'a': sb_add(b, "%c", d[0]); break;
+    case 'a': sb_add(b, "%.1s", (const char*)d); break;
     case 'c': sb_add(b, "%.*s", prec, (const char*)d); break;
     case 'b':
         sb_add(b, "%s", "");
