@@ -244,7 +244,6 @@ static int format_value(sbuf_t* b, const char* type, const uint8_t* d)
     case 'a': sb_add(b, "%.1s", (const char*)d); break;
     case 'c': sb_add(b, "%.*s", prec, (const char*)d); break;
     case 'b':
-        sb_add(b, "%s", "");
         for (int i = 0; i < prec; i++) sb_add(b, "%02x", d[i]);
         break;
     case 'd': case 's': format_bcd(b, d, scale); break;
