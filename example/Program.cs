@@ -12,12 +12,12 @@ using (SchemeDesc desc = SchemeDesc.SchemeFromUrl(scheme))
 }
 
 Connection conn = new Connection("p2tcp://localhost:4001;app_name=example");
-using (Publisher pub = new Publisher(conn, "p2mq://FORTS_SRV;name=orders;scheme=" + scheme))
+using (Publisher pub = new Publisher(conn, "p2mq://SRV;name=orders;scheme=" + scheme))
 {
     pub.Open();
     using (DataMessage msg = (DataMessage)pub.NewMessage(MessageKeyType.KeyName, "AddOrder"))
     {
-        msg["isin"].set("RTS-12.26");
+        msg["isin"].set("ABC-12.26");
         msg["amount"].set(3);
         msg["order_id"].set(1001L);
         msg["price"].set(123.45m);

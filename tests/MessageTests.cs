@@ -8,7 +8,7 @@ public class MessageTests
     [Fact]
     public void ToStringDumpsTheWholeMessage()
     {
-        TestScheme.WithMessage("Plain", msg => Assert.Equal("Plain id=10 user_id=0 code=RTS qty=5 price=-12.500", msg.ToString()));
+        TestScheme.WithMessage("Plain", msg => Assert.Equal("Plain id=10 user_id=0 code=ABC qty=5 price=-12.500", msg.ToString()));
     }
 
     [Fact]

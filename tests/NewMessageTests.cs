@@ -17,7 +17,7 @@ public class NewMessageTests
             Assert.Equal(24, byName.Data.Length);
             Assert.Null(byName.Adress);
             Assert.Equal(0u, byName.UserId);
-            Assert.Equal("RTS", byName["code"].asString());
+            Assert.Equal("ABC", byName["code"].asString());
             Assert.Equal(5, byName.Fields[1].asInt());
             Assert.Equal(-12.5m, byName["price"].asDecimal());
             Assert.Null(byName["none"]);

@@ -29,7 +29,7 @@ public class SchemeTests
             Assert.Equal("plain", plain.Hints["kind"]);
             FieldDesc code = plain.Fields[0];
             Assert.Equal((1u, "code", "Code of the order", "c10"), (code.Id, code.Name, code.Desc, code.Type));
-            Assert.Equal(new byte[] { (byte)'R', (byte)'T', (byte)'S', 0, 0, 0, 0, 0, 0, 0, 0 }, code.DefaultValue);
+            Assert.Equal(new byte[] { (byte)'A', (byte)'B', (byte)'C', 0, 0, 0, 0, 0, 0, 0, 0 }, code.DefaultValue);
             Assert.Null(plain.Field["qty"].Desc);
             Assert.Null(all.Field["v_i1"].DefaultValue);
 
