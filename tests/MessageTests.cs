@@ -52,14 +52,24 @@ public class MessageTests
     {
         using (SchemeDesc scheme = SchemeDesc.SchemeFromUrl(TestScheme.Url))
         {
+            // Garbage allocated first lets the collections below move the message's buffer, and
+            // the arrays allocated between them take over the memory that it leaves.
+            object[] garbage = new object[1000];
+            for(int i = 0; i < garbage.Length; i++) garbage[i] = new byte[100];
             TestDataMessage msg = new TestDataMessage(scheme.Message["AllTypes"]);
+            garbage = null;
             Assert.Equal(80, msg.Data.Length);
             Assert.Equal(0, msg["v_i4"].asInt());
 
             msg["v_i4"].set(42);
             msg["v_c"].set("abc");
             msg["v_d"].set(1.5m);
-            GC.Collect();
+            for(int k = 0; k < 5; k++)
+            {
+                GC.Collect();
+                garbage = new object[2000];
+                for(int i = 0; i < garbage.Length; i++) garbage[i] = new byte[100];
+            }
             Assert.Equal(42, msg.Fields[2].asInt());
             Assert.Equal("abc", msg["v_c"].asString());
             Assert.Equal(1.5m, msg["v_d"].asDecimal());
