@@ -151,10 +151,10 @@ namespace ru.torreren.cgate
                 // call as 0.
                 case 0:
                     // Four bytes hold one Int32 id; Convert.ToInt32 throws for non-numeric ids
-                    // before the write, leaving this block to be freed in finally.
-                    idview = Marshal.AllocHGlobal(4);
+                    // before the block is allocated.
                     {
                         Int32 i = Convert.ToInt32(id);
+                        idview = Marshal.AllocHGlobal(4);
                         Marshal.WriteInt32(idview, i);
                     }
                     break;
