@@ -406,7 +406,15 @@ namespace ru.torreren.cgate
             UInt32 err = cg_scheme_new(url, ref schemeHandle);
             if(err != 0 || schemeHandle == IntPtr.Zero) throw new CGateException(err, String.Format("Failed to create scheme from: {0}", url));
 
-            return new SchemeDesc((cg_scheme_desc_t) Marshal.PtrToStructure(schemeHandle, typeof (cg_scheme_desc_t)), schemeHandle, true);
+            try {
+                return new SchemeDesc((cg_scheme_desc_t) Marshal.PtrToStructure(schemeHandle, typeof (cg_scheme_desc_t)), schemeHandle, true);
+            }
+            catch {
+                // No wrapper owns the native scheme when its constructor throws, so it is destroyed
+                // here.
+                cg_scheme_destroy(schemeHandle);
+                throw;
+            }
         }
 
         internal IntPtr _schemeHandle = IntPtr.Zero;
