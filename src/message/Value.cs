@@ -19,7 +19,7 @@ namespace ru.torreren.cgate.message
         protected Message _parent = null;
         protected FieldDesc    _fielddesc = null;
 
-        [DllImport("cgate64", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(CGate.CGDLL, CallingConvention = CallingConvention.Cdecl)]
         static extern internal uint cg_getstr
         (
             [MarshalAs(UnmanagedType.LPStr)] string type,
