@@ -147,9 +147,8 @@ namespace ru.torreren.cgate
                     break;
 
                 case MessageKeyType.KeyId:
-                // A raw zero key type takes the same path as KeyId and is passed to the native
-                // call as 0.
-                case 0:
+                // KeyIndex takes the same path as KeyId and is passed to the native call as 0.
+                case MessageKeyType.KeyIndex:
                     // Four bytes hold one Int32 id; Convert.ToInt32 throws for non-numeric ids
                     // before the block is allocated.
                     {
