@@ -141,7 +141,7 @@ namespace ru.torreren.cgate
                     // Checks id rather than idname, so a null id also fails here before any
                     // unmanaged memory is allocated.
                     if(id is String == false)
-                        throw new ArgumentException(String.Format("Bad id type: " + MessageKeyType.KeyName));
+                        throw new ArgumentException("Bad id type: " + MessageKeyType.KeyName);
 
                     idview = Marshal.StringToHGlobalAnsi(idname);
                     break;
@@ -159,7 +159,7 @@ namespace ru.torreren.cgate
                     break;
 
                 default:
-                    throw new ArgumentException(String.Format("Bad id type: unknown type"));
+                    throw new ArgumentException("Bad id type: unknown type");
             }
 
             try {

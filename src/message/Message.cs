@@ -162,7 +162,7 @@ namespace ru.torreren.cgate.message
 
             // Any other error, or a failed retry, ends here with a generic failure code rather
             // than the native one.
-            throw new CGateException((uint)ErrorCode.Internal, String.Format("Failed to compose str from message"));
+            throw new CGateException((uint)ErrorCode.Internal, "Failed to compose str from message");
         }
 
 
