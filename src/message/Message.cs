@@ -128,13 +128,11 @@ namespace ru.torreren.cgate.message
             // answer_size if it is too small.
             byte[] answer = new byte[1024];
             UInt64 answer_size = (UInt64)answer.Length;
-            IntPtr answer_p = IntPtr.Zero;
 
             UInt32 err;
             fixed (byte *ptr = answer)
             {
-                answer_p = (IntPtr)ptr;
-                err = cg_msg_dump(_handle, _schemeHandle, answer_p, ref answer_size);
+                err = cg_msg_dump(_handle, _schemeHandle, (IntPtr)ptr, ref answer_size);
             }
 
             if(err == (UInt32) ErrorCode.BufferTooSmall)
@@ -145,19 +143,18 @@ namespace ru.torreren.cgate.message
                 answer_size = (UInt64)fixanswer.Length;
                 fixed (byte *ptr = fixanswer)
                 {
-                    answer_p = (IntPtr)ptr;
-                    err = cg_msg_dump(_handle, _schemeHandle, answer_p, ref answer_size);
+                    err = cg_msg_dump(_handle, _schemeHandle, (IntPtr)ptr, ref answer_size);
                 }
                 if(err == 0)
                 {
                     // answer_size counts the terminating zero, so one byte is dropped: a size of
                     // 12 gives an 11-byte string.
-                    return (enc1251.GetString(fixanswer, 0, (int)answer_size - 1));
+                    return enc1251.GetString(fixanswer, 0, (int)answer_size - 1);
                 }
             }
             else if(err == 0)
             {
-                return (enc1251.GetString(answer, 0, (int)answer_size - 1));
+                return enc1251.GetString(answer, 0, (int)answer_size - 1);
             }
 
             // Any other error, or a failed retry, ends here with a generic failure code rather

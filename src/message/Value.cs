@@ -90,19 +90,16 @@ namespace ru.torreren.cgate.message
   
             byte[] buffer = new byte[1024];
             UInt64 buffer_length = (UInt64)buffer.Length;
-            IntPtr data = IntPtr.Zero;
-            IntPtr outBuffer = IntPtr.Zero;
-            uint error = 0;
+            uint error;
         
             // This is taken after setupPosition, so it points at the field's first byte inside the
             // message.
-            data = (IntPtr)_parent.Data.PositionPointer;
+            IntPtr data = (IntPtr)_parent.Data.PositionPointer;
 
             // The native call stays inside the fixed block, while the buffer is pinned.
             fixed (byte* buf = buffer)
             {
-                outBuffer = (IntPtr)buf;
-                error = cg_getstr(_fielddesc.Type, data, outBuffer, ref buffer_length);
+                error = cg_getstr(_fielddesc.Type, data, (IntPtr)buf, ref buffer_length);
             }
             
             if (error == (uint) ErrorCode.BufferTooSmall)
@@ -114,8 +111,7 @@ namespace ru.torreren.cgate.message
 
                 fixed (byte* buf = bufferAllocated)
                 {
-                    outBuffer = (IntPtr)buf;
-                    error = cg_getstr(_fielddesc.Type, data, outBuffer, ref buffer_length);
+                    error = cg_getstr(_fielddesc.Type, data, (IntPtr)buf, ref buffer_length);
                 }
                 if (error == (uint) ErrorCode.Ok)
                 {
@@ -1316,9 +1312,7 @@ namespace ru.torreren.cgate.message
                 throw new CGateException((uint)ErrorCode.BadCast, "Character \"" + val + "\" may not be interpreted as 'a' value");
             }
 
-            sbyte c1 = (sbyte)ch;
-
-            set(c1);
+            set((sbyte)ch);
         }
     }
 
