@@ -1122,37 +1122,37 @@ namespace ru.torreren.cgate.message
         public override void set(sbyte val)
         {
             setupPosition();
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, (Int64)val, 0);
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val, 0);
         }
 
         public override void set(byte val)
         {
             setupPosition();
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, (Int64)val, 0);
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val, 0);
         }
 
         public override void set(Int16 val)
         {
             setupPosition();
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, (Int64)val, 0);
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val, 0);
         }
 
         public override void set(UInt16 val)
         {
             setupPosition();
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, (Int64)val, 0);
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val, 0);
         }
 
         public override void set(Int32 val)
         {
             setupPosition();
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, (Int64)val, 0);
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val, 0);
         }
 
         public override void set(UInt32 val)
         {
             setupPosition();
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, (Int64)val, 0);
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val, 0);
         }
 
         public override void set(Int64 val)
