@@ -1192,8 +1192,8 @@ namespace ru.torreren.cgate.message
         public override void set(double val)
         {
             setupPosition();
-            Int64 val2 = (Int64)(val * Math.Pow(10, _fielddesc.TypeDecriptor.Scale));
-            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, val2, (byte)_fielddesc.TypeDecriptor.Scale);
+            Int64 unscaled = (Int64)(val * Math.Pow(10, _fielddesc.TypeDecriptor.Scale));
+            P2TypeComposer.ComposeLongAsBCD(_parent.Writer, _fielddesc.TypeDecriptor, unscaled, (byte)_fielddesc.TypeDecriptor.Scale);
         }
     }
 
