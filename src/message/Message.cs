@@ -252,10 +252,10 @@ namespace ru.torreren.cgate.message
         internal P2ReplLifeNumMessage(MessageType type, cg_msg_t msg, IntPtr handle) :
             base(type, msg, handle)
         {
-            cg_data_lifenum_t _data = (cg_data_lifenum_t) Marshal.PtrToStructure(msg.data, typeof (cg_data_lifenum_t));
+            cg_data_lifenum_t data = (cg_data_lifenum_t) Marshal.PtrToStructure(msg.data, typeof (cg_data_lifenum_t));
 
-            LifeNumber = _data.life_number;
-            Flags = _data.flags;
+            LifeNumber = data.life_number;
+            Flags = data.flags;
         }
 
         /// <summary>
@@ -281,9 +281,9 @@ namespace ru.torreren.cgate.message
         internal P2ReplClearDeletedMessage(MessageType type, cg_msg_t msg, IntPtr handle) :
             base(type, msg, handle)
         {
-            cg_data_cleardeleted_t _data = (cg_data_cleardeleted_t) Marshal.PtrToStructure(msg.data, typeof (cg_data_cleardeleted_t));
+            cg_data_cleardeleted_t data = (cg_data_cleardeleted_t) Marshal.PtrToStructure(msg.data, typeof (cg_data_cleardeleted_t));
 
-            setClearDelete(_data);
+            setClearDelete(data);
         }
 
         internal void setClearDelete(cg_data_cleardeleted_t data)
